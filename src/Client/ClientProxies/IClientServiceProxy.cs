@@ -1,0 +1,8 @@
+using System;
+using EvveVex.Executive;
+
+namespace ClientProxies {
+    public interface IClientServiceProxy : IProxyBase {
+        String Caption { get; }
+    }
+}

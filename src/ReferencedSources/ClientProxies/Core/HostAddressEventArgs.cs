@@ -1,0 +1,9 @@
+namespace ClientProxies
+{
+    using System;
+
+    public class HostAddressEventArgs : EventArgs
+    {
+        public string HostAddress { get; set; }
+    }
+}
