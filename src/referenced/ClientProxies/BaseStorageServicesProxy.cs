@@ -4,15 +4,6 @@ using EvveVex.Executive;
 namespace ClientProxies
 {
     /// <summary>
-    ///     Interface declaration for the <see href="IBaseServiceAgent{TProxy}"/>.
-    /// </summary>
-    public interface IBaseServiceAgent<TProxy> : IClientServiceAgent<TProxy>
-        where TProxy : BaseStorageServicesProxy
-    {
-
-    }
-
-    /// <summary>
     ///     Basic connectivity to a particular storage services host.
     /// </summary>
     public class BaseStorageServicesProxy : AsyncSimpleServiceProxy<IAsyncStorageServices, IStorageServicesCallback>,

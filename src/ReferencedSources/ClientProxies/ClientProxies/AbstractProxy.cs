@@ -239,7 +239,7 @@ namespace ClientProxies
 
             foreach (var operation in factory.Endpoint.Contract.Operations)
             {
-                var behavior = operation.Behaviors[typeof(DataContractSerializerOperationBehavior)] as DataContractSerializerOperationBehavior;
+                var behavior = operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
                 if (behavior != null)
                 {
                     behavior.MaxItemsInObjectGraph = MAX_ITEMS_IN_OBJECT_GRAPH;
@@ -429,7 +429,7 @@ namespace ClientProxies
 
             try
             {
-                ((ICommunicationObject)service).Close();
+                ((ICommunicationObject)service).Abort();
             }
             catch { }
         }
@@ -497,16 +497,11 @@ namespace ClientProxies
                 try
                 {
                     service.Faulted -= this.OnServiceFaulted;
-                    if (service.State == CommunicationState.Opened & close)
-                    {
-                        service.Close();
-                    }
                 }
                 finally
                 {
                     service.Abort();
                 }
-                ((IDisposable)service).Dispose();
                 Trace("Disconnected {0}.", this.ServiceName);
             }
             catch { }
