@@ -65,7 +65,7 @@ namespace ClientProxies {
             get {
                 lock (mRegionConnectorLock ) {
                     var list = new List <string>( mConnectors.Count );
-                    list.AddRange( from pair in mConnectors where pair.Value.IsConnected select pair.Value.HostAddress );
+                    list.AddRange( from pair in mConnectors where pair.Value.IsConnected select pair.Value.ServiceHostAddress );
 
                     return list.ToArray();
                 }
