@@ -125,8 +125,9 @@ namespace StorageController {
             return data;
         }
 
-        // Pushes from a thread of its own: every open duplex channel holds a thread of Mono's pool.
-        private int Push <TCallback>( Func <Node, Subscribers <TCallback>> subscribers, Action <TCallback> notification )
+        /// <summary>Pushes a notification to the subscribers of every node; the number reached.</summary>
+        // From a thread of its own: every open duplex channel holds a thread of Mono's pool.
+        public int Push <TCallback>( Func <Node, Subscribers <TCallback>> subscribers, Action <TCallback> notification )
             where TCallback : class {
             Node[] nodes;
             lock ( mNodes ) nodes = mNodes.ToArray();

@@ -51,6 +51,7 @@ namespace ClientProxies {
 
         public void Init( TProxy asyncStorageServicesProxy, ExecutiveServicesProxy executiveServicesProxy ) {
             StorageProxy = asyncStorageServicesProxy ?? new TProxy();
+            if ( asyncStorageServicesProxy == null ) StorageProxy.SetConnector( mConnector );
             ExecutiveProxy = executiveServicesProxy ?? new ExecutiveServicesProxy( mConnector );
         }
 

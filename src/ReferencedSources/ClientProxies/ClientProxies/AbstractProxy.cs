@@ -429,7 +429,7 @@ namespace ClientProxies
 
             try
             {
-                ((ICommunicationObject)service).Abort();
+                if (service is IDuplexContextChannel) ((ICommunicationObject)service).Abort(); else ((ICommunicationObject)service).Close();
             }
             catch { }
         }
@@ -497,11 +497,16 @@ namespace ClientProxies
                 try
                 {
                     service.Faulted -= this.OnServiceFaulted;
+                    if (service.State == CommunicationState.Opened & close && !(service is IDuplexContextChannel))
+                    {
+                        service.Close();
+                    }
                 }
                 finally
                 {
                     service.Abort();
                 }
+                if (!(service is IDuplexContextChannel)) ((IDisposable)service).Dispose();
                 Trace("Disconnected {0}.", this.ServiceName);
             }
             catch { }
