@@ -13,8 +13,7 @@ using EvveVex.Executive;
 using StorageController;
 using Xunit;
 
-// One test at a time, on plain threads as in a console host: no synchronization context that
-// runs the proxies' callbacks on a couple of threads.
+// One test at a time, without xunit's synchronization context that runs work on a couple of threads.
 [assembly: CollectionBehavior( DisableTestParallelization = true, MaxParallelThreads = -1 )]
 
 namespace ClientProxies.Tests {
@@ -23,6 +22,7 @@ namespace ClientProxies.Tests {
         static StandIn() { ThreadPool.SetMinThreads( 32, 32 ); }
 
         public StandIn( int nodes = 2, ContractVersionData version = null ) {
+            PlainHost();
             Port = FreePorts( nodes + 2 );
             Region = new Region( Port, nodes, version ?? Versioning.ContractVersion );
         }
@@ -33,6 +33,12 @@ namespace ClientProxies.Tests {
         public string Address( int node ) { return "localhost:" + ( Port + node - 1 ); }
 
         public void Dispose() { Region.Dispose(); }
+
+        /// <summary>
+        /// Hosts the test as a console program does, with no synchronization context for the proxies
+        /// to capture: xunit's waits for every callback posted to it before it ends a test.
+        /// </summary>
+        public static void PlainHost() { SynchronizationContext.SetSynchronizationContext( null ); }
 
         /// <summary>A port from which <paramref name="count"/> ports in a row are free.</summary>
         public static int FreePorts( int count ) {
@@ -77,6 +83,7 @@ namespace ClientProxies.Tests {
 
     public static class Agents {
         public static BaseServiceAgent <RecordingProxy> Create() {
+            StandIn.PlainHost();
             return (BaseServiceAgent <RecordingProxy>)ServiceProxyUtilities.CreateServiceAgent <RecordingProxy>();
         }
 
