@@ -61,7 +61,7 @@ namespace ClientProxies.Tests {
             using ( var agent = Agents.Create() ) {
                 var connector = agent.Connector;
                 agent.Connect( standIn.Address( 1 ), null );
-                Assert.True( Eventually( () => connector.ConnectedNodeCount == 2 ) );
+                Assert.True( Eventually( () => connector.ConnectedNodeCount == 2 && agent.ExecutiveProxy.IsConnected ) );
 
                 connector.ResetAddress();
                 Assert.False( connector.IsConnected );
