@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.ServiceModel.Security;
 using System.Threading;
 using EvveVex.Executive;
 using Xunit;
@@ -46,6 +47,10 @@ namespace ClientProxies.Tests {
                     Assert.NotNull( proxy.GetVersion() );
                     Assert.Equal( "alice", probe.Credentials.UserName.UserName );
                     Assert.Equal( "secret", probe.Credentials.UserName.Password );
+                    Assert.NotEqual( X509CertificateValidationMode.None, probe.Credentials.ServiceCertificate.Authentication.CertificateValidationMode );
+                }
+                using ( var node = new NodeConnector( standIn.Address( 1 ), new NetworkCredential( "bob", "pw" ), true ) ) {
+                    Assert.Same( PublicServiceBindings.CustomAuthNetTcp, node.GetBinding() );
                 }
 
                 var plainProbe = new CredentialsProbe();

@@ -12,6 +12,7 @@ namespace ClientProxies {
         private volatile string mControllerAddress;
         public NodeConnector( string netAddress, System.Net.NetworkCredential credential, bool customAuthentication )
             : base( netAddress, credential, customAuthentication ) {
+            CustomAuthentication = customAuthentication;
         }
 
         protected override void OnServiceConnected() {

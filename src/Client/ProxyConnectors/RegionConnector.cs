@@ -116,6 +116,7 @@ namespace ClientProxies {
                             if ( connectors.ContainsKey( node.HostAddress ) ) {
                                 mNodes.Remove( node.Id );
                                 RemoveConnector( connector );
+                                return;
                             }
                             else
                                 connectors.Add( node.HostAddress, connector );
@@ -157,7 +158,7 @@ namespace ClientProxies {
 
         private void AddRegionNode( RegionNodeData node ) {
             lock ( mRegionConnectorLock ) {
-                if ( mNodes.ContainsKey( node.Id ) ) {
+                if ( mNodes.ContainsKey( node.Id ) || mConnectors.ContainsKey( node.HostAddress ) ) {
                     return;
                 }
                 mNodes.Add(node.Id, node);

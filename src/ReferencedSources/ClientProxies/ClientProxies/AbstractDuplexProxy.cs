@@ -371,14 +371,21 @@ namespace ClientProxies
                     }
                     op = this.mOperations.Dequeue();
                 }
-                if (this.mSynchronizationContext != null)
+                try
                 {
-                    // Synchronous call to treat callbacks sequentially.
-                    this.mSynchronizationContext.Send(this.InvokeMethod, op);
+                    if (this.mSynchronizationContext != null)
+                    {
+                        // Synchronous call to treat callbacks sequentially.
+                        this.mSynchronizationContext.Send(this.InvokeMethod, op);
+                    }
+                    else
+                    {
+                        this.InvokeMethod(op);
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    this.InvokeMethod(op);
+                    // A failing callback must neither end the process nor stop the callbacks queued after it.
                 }
                 lock (this.mOperations)
                 {

@@ -193,6 +193,10 @@ namespace ClientProxies
         /// <param name="connector">The connector.</param>
         public void SetConnector(IProxyConnector connector)
         {
+            if (this.mConnector != null)
+            {
+                this.mConnector.AddressChanged -= this.OnServiceEndpointChanged;
+            }
             this.mConnector = connector;
             if (this.mConnector != null)
             {
@@ -225,13 +229,15 @@ namespace ClientProxies
         {
             var factory = this.GetFactory(binding);
             var credentials = factory.Credentials;
-            if ((object)binding == (object)PublicServiceBindings.CustomAuthNetTcp)
+            // The credentials of an opened factory are read-only: a factory gets them once, when it is new.
+            var newFactory = factory.State == CommunicationState.Created;
+            if (newFactory && (object)binding == (object)PublicServiceBindings.CustomAuthNetTcp)
             {
-                credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.None;
+                credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.ChainTrust;
                 credentials.UserName.UserName = this.mConnector.Credential != null ? this.mConnector.Credential.UserName : string.Empty;
                 credentials.UserName.Password = this.mConnector.Credential != null ? this.mConnector.Credential.Password : string.Empty;
             }
-            else
+            else if (newFactory)
             {
                 credentials.Windows.ClientCredential = this.mConnector.Credential;
                 credentials.Windows.AllowedImpersonationLevel = TokenImpersonationLevel.Identification;
@@ -347,7 +353,7 @@ namespace ClientProxies
             // Local state to determine if we are re-using the legacy endpoint.
             var usingLegacyEndpoint = false;
 
-            TService service;
+            TService service = null;
             EndpointAddress currentAddress, legacyAddress;
             string hostAddress;
             var connected = false;
@@ -379,6 +385,7 @@ namespace ClientProxies
                     }
                     catch (TimeoutException)
                     {
+                        ((ICommunicationObject)service).Abort();
                         Trace("Connecting {0} to {1} with additional timeout...", this.ServiceName, hostAddress);
                         service = this.CreateChannel(defaultBinding, currentAddress);
                         this.Open(service, true);
@@ -387,6 +394,7 @@ namespace ClientProxies
                 }
                 catch (Exception ex) when ((ex is EndpointNotFoundException || ex is ProtocolException || ex is TimeoutException) && failbackToLegacyEndpoint)
                 {
+                    if (service != null) ((ICommunicationObject)service).Abort();
                     service = this.CreateChannel(defaultBinding, legacyAddress);
                     this.Open(service);
                     currentAddress = legacyAddress;
@@ -395,6 +403,7 @@ namespace ClientProxies
             }
             catch (Exception ex)
             {
+                if (service != null) ((ICommunicationObject)service).Abort();
                 Trace("Failed to connect {0}: {1}.", this.ServiceName, ex.Message);
                 throw;
             }
@@ -693,6 +702,10 @@ namespace ClientProxies
                 this.Disconnect();
             }
             catch { }
+            if (this.mConnector != null)
+            {
+                this.mConnector.AddressChanged -= this.OnServiceEndpointChanged;
+            }
             this.mDisposed = true;
         }
 
