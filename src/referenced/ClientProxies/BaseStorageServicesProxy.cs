@@ -22,7 +22,7 @@ namespace ClientProxies
         ///     proxy to the Storage Services instance running at the given network address.
         /// </summary>
         public BaseStorageServicesProxy()            
-            : this((IProxyConnector) null)
+            : this(null)
 	    {
 	        
 	    }

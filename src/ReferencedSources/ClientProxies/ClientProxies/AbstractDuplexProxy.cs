@@ -137,7 +137,7 @@ namespace ClientProxies
         protected override void Open(TService service, bool customTimeout = false)
         {
             base.Open(service, customTimeout);
-            using (var scope = new OperationContextScope((IContextChannel)service))
+            using (new OperationContextScope((IContextChannel)service))
             {
                 SubscriberContext.Current = new SubscriberContext(this.GetType().Name);
                 Subscribe(service);

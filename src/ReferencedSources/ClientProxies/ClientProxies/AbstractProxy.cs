@@ -211,7 +211,7 @@ namespace ClientProxies
         /// <returns>ChannelFactory&lt;TService&gt;.</returns>
         protected virtual ChannelFactory<TService> GetFactory(Binding binding)
         {
-            if (this.mFactory == null || (object)this.mBinding != (object)binding)
+            if (this.mFactory == null || this.mBinding != binding)
             {
                 this.mBinding = binding;
                 this.mFactory = new ChannelFactory<TService>(binding);
@@ -231,7 +231,7 @@ namespace ClientProxies
             var credentials = factory.Credentials;
             // The credentials of an opened factory are read-only: a factory gets them once, when it is new.
             var newFactory = factory.State == CommunicationState.Created;
-            if (newFactory && (object)binding == (object)PublicServiceBindings.CustomAuthNetTcp)
+            if (newFactory && binding == PublicServiceBindings.CustomAuthNetTcp)
             {
                 credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.ChainTrust;
                 credentials.UserName.UserName = this.mConnector.Credential != null ? this.mConnector.Credential.UserName : string.Empty;
@@ -506,7 +506,7 @@ namespace ClientProxies
                 try
                 {
                     service.Faulted -= this.OnServiceFaulted;
-                    if (service.State == CommunicationState.Opened & close && !(service is IDuplexContextChannel))
+                    if (service.State == CommunicationState.Opened && close && !(service is IDuplexContextChannel))
                     {
                         service.Close();
                     }
@@ -546,7 +546,6 @@ namespace ClientProxies
                 {
                     this.LastException = e;
                 }
-                return;
             }, null);
         }
 
@@ -718,9 +717,7 @@ namespace ClientProxies
         {
             StringBuilder sb = new StringBuilder(string.Empty);
             sb.AppendFormat("[{0}] ", DateTime.Now);
-            string formatString = format;
-            string[] formatValues = args;
-            sb.AppendFormat(formatString, formatValues);
+            sb.AppendFormat(format, args);
         }
     }
 }
