@@ -254,7 +254,7 @@ namespace ClientProxies {
                 if ( mNodeConnectorsPinger == null ) return;
                 if ( mNodeConnectorsPingPeriod < TimeSpan.FromSeconds( REGION_CONTROLLER_PING_INTERVAL ) )
                     mNodeConnectorsPingPeriod += TimeSpan.FromSeconds( 5 );
-                mNodeConnectorsPinger.Change( mNodeConnectorsPingPeriod, TimeSpan.FromMilliseconds( -1 ) );
+                mNodeConnectorsPinger.Change( mNodeConnectorsPingPeriod, Timeout.InfiniteTimeSpan );
             }
         }
 
@@ -262,7 +262,7 @@ namespace ClientProxies {
             if ( mNodeConnectorsPinger != null || IsDisposed ) return;
             Trace("RegionConnector started pinger");
             mNodeConnectorsPingPeriod = TimeSpan.FromSeconds( 5 );
-            mNodeConnectorsPinger = new Timer( PingNodeConnectors, null, mNodeConnectorsPingPeriod, TimeSpan.FromMilliseconds( -1 ) );
+            mNodeConnectorsPinger = new Timer( PingNodeConnectors, null, mNodeConnectorsPingPeriod, Timeout.InfiniteTimeSpan );
         }
 
         private void StopNodeConnectorsPinger() {
@@ -409,7 +409,7 @@ namespace ClientProxies {
             }
         }
 
-        public new System.ServiceModel.Description.IEndpointBehavior EndpointBehavior { get; set; }
+        public System.ServiceModel.Description.IEndpointBehavior EndpointBehavior { get; set; }
 
         public System.ServiceModel.Channels.Binding GetBinding() {
             CheckIfDisposed();
@@ -452,9 +452,9 @@ namespace ClientProxies {
         #region Debugging Trace
 
         private void Trace(string format, params string[] args) {
-            var timeStamp = new StringBuilder();
-            timeStamp.AppendFormat("[{0}] ", DateTime.Now);
-            timeStamp.AppendFormat(format, args);
+            var message = new StringBuilder();
+            message.AppendFormat("[{0}] ", DateTime.Now);
+            message.AppendFormat(format, args);
         }
 
         #endregion
